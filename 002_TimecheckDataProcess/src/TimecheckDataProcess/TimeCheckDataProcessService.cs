@@ -388,11 +388,9 @@ namespace TimecheckDataProcess
 
                             OleDbParameter[] _ParmsErrorHandle = { PReocordId, PErrorMessage };
                             objDatafunction.SP_Execute(_ParmsErrorHandle, "Proc_Ta_SkipErroredDataForService");
-                            WriteErrorToEventLog("DataProcess", "function : NonFlexibleHoursCalculation(); ProcessRecID : " + dr["Process_Rec_ID"].ToString() + "; EmployeeId : " + dr["Employee_Id"].ToString() + "; Date : " + dr["Date"].ToString() + "; Error : " + ex.ToString());
+                            WriteErrorToEventLog("DataProcess", "function : FlexibleHoursCalculation(); ProcessRecID : " + dr["Process_Rec_ID"].ToString() + "; EmployeeId : " + dr["Employee_Id"].ToString() + "; Date : " + dr["Date"].ToString() + "; Error : " + ex.ToString());
                             // Same early return as the non-flexible branch: the rest of this
-                            // company's rows and UpdateBLLeave wait for the next timer pass. The
-                            // event log text names NonFlexibleHoursCalculation even though the
-                            // flexible calculation failed here.
+                            // company's rows and UpdateBLLeave wait for the next timer pass.
                             return;
                             
                         }
@@ -404,6 +402,217 @@ namespace TimecheckDataProcess
             }
             catch (Exception ex)
             { WriteErrorToEventLog("DataProcess", "Function : ProcessData" + ex.ToString()); }
+        }
+
+        /// <summary>
+        /// Moves the company's new punches into process records and queues the company's
+        /// unprocessed records. Errors reach ProcessData's catch, so a failed fill stops the
+        /// company's pass before the queue is read.
+        /// </summary>
+        private void FillTempProcessTable()
+        {
+            OleDbParameter PCompany = new OleDbParameter("@CompanyId", gintCompanyId);
+            OleDbParameter[] _ProParms = { PCompany };
+            objDatafunction.SP_Execute(_ProParms, "Proc_Ta_FillTempProcessTableForService");
+        }
+
+        /// <summary>
+        /// Adds and queues an absent record for each day after the month closure without one.
+        /// </summary>
+        private void FillMissedOutEmployees()
+        {
+            OleDbParameter PCompany = new OleDbParameter("@CompanyId", gintCompanyId);
+            OleDbParameter PMonthClosureDate = new OleDbParameter("@MonthClosureDate", gstrDefaultMonthClosureDate);
+            OleDbParameter[] _ProParms = { PCompany, PMonthClosureDate };
+            objDatafunction.SP_Execute(_ProParms, "Proc_Ta_FillMissedOutEmployeesForService");
+        }
+
+        /// <summary>
+        /// Adds the comp-off of the company's processed records to the employees' leave balance.
+        /// </summary>
+        private void UpdateBLLeave()
+        {
+            OleDbParameter PCompany = new OleDbParameter("@CompanyId", gintCompanyId);
+            OleDbParameter[] _ProParms = { PCompany };
+            objDatafunction.SP_Execute(_ProParms, "Proc_Ta_UpdateBLLeaveForService");
+        }
+
+        /// <summary>
+        /// FlexibleFlag 1 makes every employee of the company flexible; any other value leaves it
+        /// to the employee's own flag.
+        /// </summary>
+        private bool AllowFlexibleHours(int FlexibleFlag, string allowFlexibleHour)
+        {
+            return FlexibleFlag == 1 || allowFlexibleHour == "True";
+        }
+
+        /// <summary>
+        /// Any minute after the shift start is late and any minute before its end is early exit.
+        /// </summary>
+        private void NonFlexibleHoursCalculation(long lngProcessRecId, int intEmpId, string strEmpCodeId, string strDate, string strInTime,
+            string AllowOT, string strStatus, double WeekOffOT, double HolidayOT, string otOption, long lngShiftSettingId,
+            string strOTRoundoffEnable, string Emp_Level, string AllowCompOff, int intEarlyEntry, int intLateExit)
+        {
+            HoursCalculation(lngProcessRecId, intEmpId, strEmpCodeId, strDate, strInTime, AllowOT, strStatus, WeekOffOT, HolidayOT,
+                otOption, lngShiftSettingId, strOTRoundoffEnable, "False", Emp_Level, AllowCompOff, 0, 0, intEarlyEntry, intLateExit);
+        }
+
+        /// <summary>
+        /// Late entry and early exit count only beyond the company's tolerances, and a short day
+        /// becomes a half day when the company allows half-day attendance.
+        /// </summary>
+        private void FlexibleHoursCalculation(long lngProcessRecId, int intEmpId, string strEmpCodeId, string strDate, string strInTime,
+            string AllowOT, string strStatus, double WeekOffOT, double HolidayOT, string otOption, long lngShiftSettingId,
+            string strOTRoundoffEnable, string strIsHalfDayAttendance, string Emp_Level, string AllowCompOff,
+            int intLateEntry, int intEarlyExit, int intEarlyEntry, int intLateExit)
+        {
+            HoursCalculation(lngProcessRecId, intEmpId, strEmpCodeId, strDate, strInTime, AllowOT, strStatus, WeekOffOT, HolidayOT,
+                otOption, lngShiftSettingId, strOTRoundoffEnable, strIsHalfDayAttendance, Emp_Level, AllowCompOff,
+                intLateEntry, intEarlyExit, intEarlyEntry, intLateExit);
+        }
+
+        /// <summary>
+        /// Works out one record's status, hours, overtime and comp-off against the employee's
+        /// shift, stores them and writes the notices not yet written. A record without shift
+        /// details throws, and ProcessData skips it.
+        /// </summary>
+        private void HoursCalculation(long lngProcessRecId, int intEmpId, string strEmpCodeId, string strDate, string strInTime,
+            string AllowOT, string strStatus, double WeekOffOT, double HolidayOT, string otOption, long lngShiftSettingId,
+            string strOTRoundoffEnable, string strIsHalfDayAttendance, string Emp_Level, string AllowCompOff,
+            int intLateEntry, int intEarlyExit, int intEarlyEntry, int intLateExit)
+        {
+            OleDbParameter PRecordId = new OleDbParameter("@Process_Rec_ID", lngProcessRecId);
+            OleDbParameter[] _ProParms = { PRecordId };
+            System.Data.DataTable loc_dt = objDatafunction.SelectDatas(_ProParms, "Proc_Ta_GetProcessRecordDetailsForService");
+            if (loc_dt.Rows.Count == 0)
+            {
+                throw new Exception("No shift details for the record; assign a shift to the employee.");
+            }
+            EmpShiftId = Convert.ToInt32(loc_dt.Rows[0]["ShiftId"]);
+            string strDayType = Convert.ToString(loc_dt.Rows[0]["DayType"]);
+            DateTime dtmShiftStart = Convert.ToDateTime(strDate).Date + (TimeSpan)loc_dt.Rows[0]["StartTime"];
+            DateTime dtmShiftEnd = Convert.ToDateTime(strDate).Date + (TimeSpan)loc_dt.Rows[0]["EndTime"];
+            double ShiftMins = (dtmShiftEnd - dtmShiftStart).TotalMinutes;
+            // An absent record has no punches.
+            bool blnPunched = strStatus != "A";
+            DateTime dtmIn = blnPunched ? Convert.ToDateTime(strInTime) : dtmShiftStart;
+            DateTime dtmOut = loc_dt.Rows[0]["OutTime"] == DBNull.Value ? dtmIn : Convert.ToDateTime(loc_dt.Rows[0]["OutTime"]);
+            double WorkedMins = blnPunched ? (dtmOut - dtmIn).TotalMinutes : 0;
+            double LateMins = 0, EarlyExitMins = 0, CompOff = 0;
+            string strAbsentFN = "No", strAbsentAN = "No";
+            NormalOTmins = 0; Spec_OTmins1 = 0; Spec_OTmins2 = 0;
+
+            if (strDayType == "W")
+            {
+                strStatus = blnPunched ? "P" : "A";
+                if (blnPunched)
+                {
+                    if ((dtmIn - dtmShiftStart).TotalMinutes > intLateEntry)
+                    { LateMins = (dtmIn - dtmShiftStart).TotalMinutes; }
+                    if ((dtmShiftEnd - dtmOut).TotalMinutes > intEarlyExit)
+                    { EarlyExitMins = (dtmShiftEnd - dtmOut).TotalMinutes; }
+                    if (strIsHalfDayAttendance == "True" && WorkedMins < ShiftMins / 2)
+                    {
+                        strStatus = "HD";
+                        if (dtmIn > dtmShiftStart.AddMinutes(ShiftMins / 2)) { strAbsentFN = "Yes"; } else { strAbsentAN = "Yes"; }
+                    }
+                    if ((dtmOut - dtmShiftEnd).TotalMinutes > intLateExit)
+                    { NormalOTmins = (dtmOut - dtmShiftEnd).TotalMinutes; }
+                    if (otOption == "Both" && (dtmShiftStart - dtmIn).TotalMinutes > intEarlyEntry)
+                    { NormalOTmins += (dtmShiftStart - dtmIn).TotalMinutes; }
+                }
+                else
+                {
+                    strAbsentFN = "Yes"; strAbsentAN = "Yes";
+                }
+            }
+            else
+            {
+                // "WO" for a week-off, "H" for a holiday.
+                strStatus = strDayType;
+                if (strDayType == "WO") { Spec_OTmins1 = WorkedMins * WeekOffOT; } else { Spec_OTmins2 = WorkedMins * HolidayOT; }
+                if (AllowCompOff == "True")
+                { CompOff = WorkedMins >= ShiftMins ? 1 : (WorkedMins >= ShiftMins / 2 ? 0.5 : 0); }
+            }
+
+            if (AllowOT == "True")
+            {
+                OleDbParameter PShiftSettingId = new OleDbParameter("@ShiftSettingId", lngShiftSettingId);
+                OleDbParameter PLevelId = new OleDbParameter("@LevelId", Emp_Level);
+                OleDbParameter[] _OTParms = { PShiftSettingId, PLevelId };
+                dtOvertime = objDatafunction.SelectDatas(_OTParms, "Proc_Ta_GetOverTimeSettingsForService");
+                NormalOTmins = ApplyOverTimeSettings(NormalOTmins, strOTRoundoffEnable);
+                Spec_OTmins1 = ApplyOverTimeSettings(Spec_OTmins1, strOTRoundoffEnable);
+                Spec_OTmins2 = ApplyOverTimeSettings(Spec_OTmins2, strOTRoundoffEnable);
+            }
+            else
+            {
+                NormalOTmins = 0; Spec_OTmins1 = 0; Spec_OTmins2 = 0;
+            }
+            strNormalOT = ToHours(NormalOTmins);
+            strspecialOT1 = ToHours(Spec_OTmins1);
+            strspecialOT2 = ToHours(Spec_OTmins2);
+            string strOTStatus = (NormalOTmins > 0 || Spec_OTmins1 > 0 || Spec_OTmins2 > 0) ? gStrOverTimeStatus : "";
+            string strLateHrs = ToHours(LateMins);
+            string strEarlyExitHrs = ToHours(EarlyExitMins);
+
+            OleDbParameter PShiftId = new OleDbParameter("@ShiftId", EmpShiftId);
+            OleDbParameter PStatus = new OleDbParameter("@Status", strStatus);
+            OleDbParameter PWorkedHrs = new OleDbParameter("@WorkedHrs", ToHours(WorkedMins));
+            OleDbParameter PLateHrs = new OleDbParameter("@LateHrs", strLateHrs);
+            OleDbParameter PEarlyExitHrs = new OleDbParameter("@EarlyExitHrs", strEarlyExitHrs);
+            OleDbParameter PNormalOT = new OleDbParameter("@NormalOT", strNormalOT);
+            OleDbParameter PSpecialOT1 = new OleDbParameter("@SpecialOT1", strspecialOT1);
+            OleDbParameter PSpecialOT2 = new OleDbParameter("@SpecialOT2", strspecialOT2);
+            OleDbParameter POTStatus = new OleDbParameter("@OTStatus", strOTStatus);
+            OleDbParameter PCompOff = new OleDbParameter("@CompOff", CompOff);
+            OleDbParameter[] _UpdateParms = { PRecordId, PShiftId, PStatus, PWorkedHrs, PLateHrs, PEarlyExitHrs, PNormalOT, PSpecialOT1, PSpecialOT2, POTStatus, PCompOff };
+            objDatafunction.SP_Execute(_UpdateParms, "Proc_Ta_UpdateProcessedDataForService");
+
+            // Each notice is written once: only when its check finds none for the date and shift.
+            if (strStatus == "P" && LateMins > 0 && GetIndividualEmailNotification(intEmpId, strEmpCodeId, strDate, empName, gintCompanyId,
+                "Yes", strLateHrs, "No", "No", "No", "00:00", "LateEntry", 0, "", EmpShiftId).Rows.Count == 0)
+            {
+                InsertIndividualEmailNotification(intEmpId, strEmpCodeId, strDate, empName, gintCompanyId,
+                    "Yes", strLateHrs, "No", "No", "No", "00:00", "LateEntry", 0, "", EmpShiftId, strStatus);
+            }
+            if (strStatus == "P" && EarlyExitMins > 0 && GetIndividualEmailNotification(intEmpId, strEmpCodeId, strDate, empName, gintCompanyId,
+                "No", "00:00", "No", "No", "Yes", strEarlyExitHrs, "EarlyExit", 0, "", EmpShiftId).Rows.Count == 0)
+            {
+                InsertIndividualEmailNotification(intEmpId, strEmpCodeId, strDate, empName, gintCompanyId,
+                    "No", "00:00", "No", "No", "Yes", strEarlyExitHrs, "EarlyExit", 0, "", EmpShiftId, strStatus);
+            }
+            if ((strStatus == "A" || strStatus == "HD") && GetEmailAbsentRecords(intEmpId, strDate, EmpShiftId).Rows.Count == 0)
+            {
+                InsertIndividualEmailNotification(intEmpId, strEmpCodeId, strDate, empName, gintCompanyId,
+                    "No", "00:00", strAbsentFN, strAbsentAN, "No", "00:00", "Absent", 0, "", EmpShiftId, strStatus);
+            }
+        }
+
+        /// <summary>
+        /// Passes overtime minutes through each row of dtOvertime: below MinOTMins it is 0, it is
+        /// capped at a MaxOTMins over 0, and with round-off on it is rounded down to RoundOffMins.
+        /// </summary>
+        private double ApplyOverTimeSettings(double OTmins, string strOTRoundoffEnable)
+        {
+            foreach (System.Data.DataRow dr in dtOvertime.Rows)
+            {
+                double MinOTMins = Convert.ToDouble(dr["MinOTMins"]);
+                double MaxOTMins = Convert.ToDouble(dr["MaxOTMins"]);
+                double RoundOffMins = Convert.ToDouble(dr["RoundOffMins"]);
+                if (OTmins < MinOTMins) { OTmins = 0; }
+                if (MaxOTMins > 0 && OTmins > MaxOTMins) { OTmins = MaxOTMins; }
+                if (strOTRoundoffEnable == "True" && RoundOffMins > 0) { OTmins = Math.Floor(OTmins / RoundOffMins) * RoundOffMins; }
+            }
+            return OTmins;
+        }
+
+        /// <summary>
+        /// Minutes as "HH:mm"; 90 minutes give "01:30".
+        /// </summary>
+        private string ToHours(double Mins)
+        {
+            return ((int)(Mins / 60)).ToString("00") + ":" + ((int)(Mins % 60)).ToString("00");
         }
     }
 }
