@@ -43,7 +43,7 @@ namespace TimecheckDataProcess.Tests
             {
                 ElapsedEventHandler afterPass = (s, e) => { service.timer.Stop(); done.Set(); };
                 service.timer.Elapsed += afterPass;
-                service.timer.Interval = 10;
+                service.timer.Interval = 1000;
                 service.timer.Start();
                 Assert.True(done.Wait(TimeSpan.FromMinutes(2)));
                 service.timer.Elapsed -= afterPass;
