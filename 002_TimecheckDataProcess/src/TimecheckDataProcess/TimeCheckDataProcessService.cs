@@ -45,6 +45,7 @@ namespace TimecheckDataProcess
         string empName = string.Empty;
         int EmpShiftId = 0;
         string shiftDate = string.Empty;
+        volatile bool gblnServiceStopped = false;
 
 
 
@@ -98,11 +99,13 @@ namespace TimecheckDataProcess
 
         protected override void OnStart(string[] args)
         {
+            gblnServiceStopped = false;
             timer.Start();
         }
 
         protected override void OnStop()
         {
+            gblnServiceStopped = true;
             timer.Stop();
         }
         /// <summary>
@@ -125,8 +128,8 @@ namespace TimecheckDataProcess
             try
             {
                 // The timer is stopped for the whole pass so a slow run cannot overlap a second
-                // Elapsed callback. The finally block always restarts it, so the next pass begins
-                // 180 seconds after this one ends, not on a fixed schedule.
+                // Elapsed callback. The finally block restarts it unless OnStop ran meanwhile, so the
+                // next pass begins 180 seconds after this one ends, not on a fixed schedule.
                 timer.Stop();
                 // The thread culture is forced to en-US with an MM/dd/yyyy short date on each
                 // pass. Date strings read from rows and the Convert calls below depend on this
@@ -164,7 +167,10 @@ namespace TimecheckDataProcess
             }
             finally
             {
-                timer.Start();
+                if (!gblnServiceStopped)
+                {
+                    timer.Start();
+                }
             }
         }
 
