@@ -50,31 +50,31 @@ namespace TimecheckDataProcess
         /// Note that AbsentFN is placed before AbsentAN in the array even though AbsentAN is
         /// created first. Any failure propagates to the caller.
         /// </summary>
-        private void InsertIndividualEmailNotification(int empId, string empCodeID, string shiftDate, string empName, int gintCompanyId, string v, string strLateInTime, string absentFN, string absentAN, string earlyExit, string earlyExitHrs, string reportType, int iSFlag, string reason, int ShiftId, string status)
+        private void InsertIndividualEmailNotification(int empId, string empCodeID, string shiftDate, string empName, int companyId, string lateEntry, string strLateInTime, string absentFN, string absentAN, string earlyExit, string earlyExitHrs, string reportType, int isFlag, string reason, int ShiftId, string status)
         {
             try
             {
                 System.Data.OleDb.OleDbParameter paraTag = new System.Data.OleDb.OleDbParameter("@tag", "I");
                 System.Data.OleDb.OleDbParameter paraEmpId = new System.Data.OleDb.OleDbParameter("@empId", empId);
-                System.Data.OleDb.OleDbParameter paraCompCode = new System.Data.OleDb.OleDbParameter("@employeeCodeID", empCodeID);
+                System.Data.OleDb.OleDbParameter paraEmpCode = new System.Data.OleDb.OleDbParameter("@employeeCodeID", empCodeID);
                 System.Data.OleDb.OleDbParameter paraShiftDate = new System.Data.OleDb.OleDbParameter("@shiftDate", shiftDate);
                 System.Data.OleDb.OleDbParameter paraEmpName = new System.Data.OleDb.OleDbParameter("@EmployeeName", empName);
-                System.Data.OleDb.OleDbParameter paraCompId = new System.Data.OleDb.OleDbParameter("@CompanyId", gintCompanyId);
-                System.Data.OleDb.OleDbParameter paraLateEntry = new System.Data.OleDb.OleDbParameter("@LateEntry", v);
+                System.Data.OleDb.OleDbParameter paraCompId = new System.Data.OleDb.OleDbParameter("@CompanyId", companyId);
+                System.Data.OleDb.OleDbParameter paraLateEntry = new System.Data.OleDb.OleDbParameter("@LateEntry", lateEntry);
                 System.Data.OleDb.OleDbParameter paraLateHrs = new System.Data.OleDb.OleDbParameter("@LateHrs", strLateInTime);
                 System.Data.OleDb.OleDbParameter paraAbsentAN = new System.Data.OleDb.OleDbParameter("@AbsentAN", absentAN);
                 System.Data.OleDb.OleDbParameter paraAbsentFN = new System.Data.OleDb.OleDbParameter("@AbsentFN", absentFN);
                 System.Data.OleDb.OleDbParameter paraEarlyExit = new System.Data.OleDb.OleDbParameter("@EarlyExit", earlyExit);
                 System.Data.OleDb.OleDbParameter paraEarlyExitHrs = new System.Data.OleDb.OleDbParameter("@EarlyExitHrs", earlyExitHrs);
                 System.Data.OleDb.OleDbParameter paraReportType = new System.Data.OleDb.OleDbParameter("@ReportType", reportType);              
-                System.Data.OleDb.OleDbParameter paraIsFlag = new System.Data.OleDb.OleDbParameter("@IsFlag", iSFlag);
+                System.Data.OleDb.OleDbParameter paraIsFlag = new System.Data.OleDb.OleDbParameter("@IsFlag", isFlag);
                 System.Data.OleDb.OleDbParameter paraReason = new System.Data.OleDb.OleDbParameter("@Reason", reason);
                 System.Data.OleDb.OleDbParameter paraShiftId = new System.Data.OleDb.OleDbParameter("@ShiftId", ShiftId);
                 System.Data.OleDb.OleDbParameter paraStatus = new System.Data.OleDb.OleDbParameter("@Status", status);
 
                 // This array has 17 entries and ends with Status. Adding or moving an entry shifts
                 // every later value onto a different procedure parameter.
-                System.Data.OleDb.OleDbParameter[] param = new System.Data.OleDb.OleDbParameter[] { paraTag, paraEmpId, paraCompCode, paraShiftDate, paraEmpName, paraCompId, paraLateEntry,
+                System.Data.OleDb.OleDbParameter[] param = new System.Data.OleDb.OleDbParameter[] { paraTag, paraEmpId, paraEmpCode, paraShiftDate, paraEmpName, paraCompId, paraLateEntry,
                 paraLateHrs, paraAbsentFN, paraAbsentAN, paraEarlyExit, paraEarlyExitHrs, paraReportType, paraIsFlag, paraReason, paraShiftId, paraStatus};
 
                 objDatafunction.SP_Execute(param, "Proc_TA_InsertIndividualEmployeeEmailNotification");
@@ -91,29 +91,29 @@ namespace TimecheckDataProcess
         /// gives back. It passes 16 parameters with no Status, so the procedure must accept Status
         /// as optional or defaulted.
         /// </summary>
-        private DataTable GetIndividualEmailNotification(int empId, string empCodeID, string shiftDate, string empName, int gintCompanyId, string v, string strLateInTime, string absentFN, string absentAN, string earlyExit, string earlyExitHrs, string reportType, int iSFlag, string reason, int ShiftId)
+        private DataTable GetIndividualEmailNotification(int empId, string empCodeID, string shiftDate, string empName, int companyId, string lateEntry, string strLateInTime, string absentFN, string absentAN, string earlyExit, string earlyExitHrs, string reportType, int isFlag, string reason, int ShiftId)
         {
             DataTable IndividualEmailNotificationTable = new DataTable();
             try
             {
                 System.Data.OleDb.OleDbParameter paraTag = new System.Data.OleDb.OleDbParameter("@tag", "S");
                 System.Data.OleDb.OleDbParameter paraEmpId = new System.Data.OleDb.OleDbParameter("@empId", empId);
-                System.Data.OleDb.OleDbParameter paraCompCode = new System.Data.OleDb.OleDbParameter("@employeeCodeID", empCodeID);
+                System.Data.OleDb.OleDbParameter paraEmpCode = new System.Data.OleDb.OleDbParameter("@employeeCodeID", empCodeID);
                 System.Data.OleDb.OleDbParameter paraShiftDate = new System.Data.OleDb.OleDbParameter("@shiftDate", shiftDate);
                 System.Data.OleDb.OleDbParameter paraEmpName = new System.Data.OleDb.OleDbParameter("@EmployeeName", empName);
-                System.Data.OleDb.OleDbParameter paraCompId = new System.Data.OleDb.OleDbParameter("@CompanyId", gintCompanyId);
-                System.Data.OleDb.OleDbParameter paraLateEntry = new System.Data.OleDb.OleDbParameter("@LateEntry", v);
+                System.Data.OleDb.OleDbParameter paraCompId = new System.Data.OleDb.OleDbParameter("@CompanyId", companyId);
+                System.Data.OleDb.OleDbParameter paraLateEntry = new System.Data.OleDb.OleDbParameter("@LateEntry", lateEntry);
                 System.Data.OleDb.OleDbParameter paraLateHrs = new System.Data.OleDb.OleDbParameter("@LateHrs", strLateInTime);
                 System.Data.OleDb.OleDbParameter paraAbsentAN = new System.Data.OleDb.OleDbParameter("@AbsentAN", absentAN);
                 System.Data.OleDb.OleDbParameter paraAbsentFN = new System.Data.OleDb.OleDbParameter("@AbsentFN", absentFN);
                 System.Data.OleDb.OleDbParameter paraEarlyExit = new System.Data.OleDb.OleDbParameter("@EarlyExit", earlyExit);
                 System.Data.OleDb.OleDbParameter paraEarlyExitHrs = new System.Data.OleDb.OleDbParameter("@EarlyExitHrs", earlyExitHrs);
                 System.Data.OleDb.OleDbParameter paraReportType = new System.Data.OleDb.OleDbParameter("@ReportType", reportType);
-                System.Data.OleDb.OleDbParameter paraIsFlag = new System.Data.OleDb.OleDbParameter("@IsFlag", iSFlag);
+                System.Data.OleDb.OleDbParameter paraIsFlag = new System.Data.OleDb.OleDbParameter("@IsFlag", isFlag);
                 System.Data.OleDb.OleDbParameter paraReason = new System.Data.OleDb.OleDbParameter("@Reason", reason);
                 System.Data.OleDb.OleDbParameter paraShiftId = new System.Data.OleDb.OleDbParameter("@ShiftId", ShiftId);                
 
-                System.Data.OleDb.OleDbParameter[] param = new System.Data.OleDb.OleDbParameter[] { paraTag, paraEmpId, paraCompCode, paraShiftDate, paraEmpName, paraCompId, paraLateEntry,
+                System.Data.OleDb.OleDbParameter[] param = new System.Data.OleDb.OleDbParameter[] { paraTag, paraEmpId, paraEmpCode, paraShiftDate, paraEmpName, paraCompId, paraLateEntry,
                 paraLateHrs, paraAbsentFN, paraAbsentAN, paraEarlyExit, paraEarlyExitHrs, paraReportType, paraIsFlag, paraReason, paraShiftId};
 
                 // Exceptions propagate to the caller. The empty table created above is returned
@@ -139,7 +139,7 @@ namespace TimecheckDataProcess
             System.Data.OleDb.OleDbParameter paraEmpId = new System.Data.OleDb.OleDbParameter("@empId", empId);
             // empCodeID here is the class member, not a parameter of this method. Its value
             // depends on what was last assigned to it.
-            System.Data.OleDb.OleDbParameter paraCompCode = new System.Data.OleDb.OleDbParameter("@employeeCodeID", empCodeID);
+            System.Data.OleDb.OleDbParameter paraEmpCode = new System.Data.OleDb.OleDbParameter("@employeeCodeID", empCodeID);
             System.Data.OleDb.OleDbParameter paraShiftDate = new System.Data.OleDb.OleDbParameter("@shiftDate", shiftDate);
             System.Data.OleDb.OleDbParameter paraEmpName = new System.Data.OleDb.OleDbParameter("@EmployeeName", "");
             // CompanyId and IsFlag are sent as empty strings here, whereas the other methods send
@@ -159,7 +159,7 @@ namespace TimecheckDataProcess
 
             // This keeps the same 17-entry positional order as the insert, with AbsentFN before
             // AbsentAN.
-            System.Data.OleDb.OleDbParameter[] param = new System.Data.OleDb.OleDbParameter[] { paraTag, paraEmpId, paraCompCode, paraShiftDate, paraEmpName, paraCompId, paraLateEntry,
+            System.Data.OleDb.OleDbParameter[] param = new System.Data.OleDb.OleDbParameter[] { paraTag, paraEmpId, paraEmpCode, paraShiftDate, paraEmpName, paraCompId, paraLateEntry,
                 paraLateHrs, paraAbsentFN, paraAbsentAN, paraEarlyExit, paraEarlyExitHrs, paraReportType, paraIsFlag, paraReason, paraShiftId, paraStatus};
 
            return objDatafunction.SelectDatas(param, "Proc_TA_InsertIndividualEmployeeEmailNotification");
