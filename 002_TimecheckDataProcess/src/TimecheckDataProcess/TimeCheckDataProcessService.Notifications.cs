@@ -134,7 +134,6 @@ namespace TimecheckDataProcess
         /// </summary>
         private DataTable GetEmailAbsentRecords(int empId, string shiftDate,int inShiftId)
         {
-            DataTable IndividualEmailNotificationTable = new DataTable();
             System.Data.OleDb.OleDbParameter paraTag = new System.Data.OleDb.OleDbParameter("@tag", "AS");
             System.Data.OleDb.OleDbParameter paraEmpId = new System.Data.OleDb.OleDbParameter("@empId", empId);
             // empCodeID here is the class member, not a parameter of this method. Its value
