@@ -356,12 +356,12 @@ namespace TimecheckDataProcess
                         {
                             // Single quotes are stripped from the message before it is stored
                             // against the record.
-                            string errorMessage = ex.Message.ToString().Replace("'", "");
-                            OleDbParameter PReocordId = new OleDbParameter("@Process_Rec_ID", long.Parse(Convert.ToString(dr["Process_Rec_ID"])));
+                            string errorMessage = ex.Message.Replace("'", "");
+                            OleDbParameter PRecordId = new OleDbParameter("@Process_Rec_ID", long.Parse(Convert.ToString(dr["Process_Rec_ID"])));
                             OleDbParameter PErrorMessage = new OleDbParameter("@errorMessage", errorMessage);
 
 
-                            OleDbParameter[] _ParmsErrorHandle = { PReocordId, PErrorMessage };
+                            OleDbParameter[] _ParmsErrorHandle = { PRecordId, PErrorMessage };
                             objDatafunction.SP_Execute(_ParmsErrorHandle, "Proc_Ta_SkipErroredDataForService");
                             WriteErrorToEventLog("DataProcess", "function : NonFlexibleHoursCalculation(); ProcessRecID : " + dr["Process_Rec_ID"].ToString() + "; EmployeeId : " + dr["Employee_Id"].ToString() + "; Date : " + dr["Date"].ToString() + "; Error : " + ex.ToString());
 
@@ -387,12 +387,12 @@ namespace TimecheckDataProcess
                         }
                         catch (Exception ex)
                         {
-                            string errorMessage = ex.Message.ToString().Replace("'", "");
-                            OleDbParameter PReocordId = new OleDbParameter("@Process_Rec_ID", long.Parse(Convert.ToString(dr["Process_Rec_ID"])));
+                            string errorMessage = ex.Message.Replace("'", "");
+                            OleDbParameter PRecordId = new OleDbParameter("@Process_Rec_ID", long.Parse(Convert.ToString(dr["Process_Rec_ID"])));
                             OleDbParameter PErrorMessage = new OleDbParameter("@errorMessage", errorMessage);
 
 
-                            OleDbParameter[] _ParmsErrorHandle = { PReocordId, PErrorMessage };
+                            OleDbParameter[] _ParmsErrorHandle = { PRecordId, PErrorMessage };
                             objDatafunction.SP_Execute(_ParmsErrorHandle, "Proc_Ta_SkipErroredDataForService");
                             WriteErrorToEventLog("DataProcess", "function : FlexibleHoursCalculation(); ProcessRecID : " + dr["Process_Rec_ID"].ToString() + "; EmployeeId : " + dr["Employee_Id"].ToString() + "; Date : " + dr["Date"].ToString() + "; Error : " + ex.ToString());
                             // Same early return as the non-flexible branch: the rest of this
