@@ -63,8 +63,7 @@ namespace Cryptographys
                 // FlushFinalBlock must run before ms.ToArray() so the padded last block is written
                 // out.
                 cs.FlushFinalBlock();
-                System.Text.Encoding encoding = System.Text.Encoding.UTF8;
-                return encoding.GetString(ms.ToArray());
+                return System.Text.Encoding.UTF8.GetString(ms.ToArray());
             }
             catch (Exception e)
             {
